@@ -285,6 +285,10 @@ namespace bluemidi
 
     private void devices_SelectionChanged(object sender, EventArgs e)
     {
+      // Mono adds the grid's new row without raising RowsAdded (and raises SelectionChanged before
+      // Form1_Load); the row gets its controller here.
+      while (st.Count < devices.Rows.Count)
+        devices_RowsAdded(devices, null);
       RefreshParamControls();
     }
 
