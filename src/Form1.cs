@@ -176,6 +176,9 @@ namespace bluemidi
       // Swaps the text cell for a combo cell only while editing; edit_combo_DropDownClosed puts a
       // text cell back.
       dgv[e.ColumnIndex, e.RowIndex] = comb;
+      RemoveShiftedCell(e.ColumnIndex, e.RowIndex);
+      // Mono keeps the replaced text cell current, and BeginEdit would edit that one.
+      dgv.CurrentCell = comb;
 
       //ここで中の値をクリックして選択
       dgv.BeginEdit(true);
@@ -196,6 +199,16 @@ namespace bluemidi
       return;
     }
     
+    /// <summary>
+    /// Mono's cell indexer inserts the new cell in front of the old one instead of replacing it;
+    /// this removes the old one, so the row keeps one cell per column.
+    /// </summary>
+    private void RemoveShiftedCell(int column, int row)
+    {
+      if (devices.Rows[row].Cells.Count > devices.ColumnCount)
+        devices.Rows[row].Cells.RemoveAt(column + 1);
+    }
+
     private void edit_combo_DropDownClosed(object sender, EventArgs e)
     {
       devices.EndEdit();
@@ -203,6 +216,10 @@ namespace bluemidi
       tb.Value = (sender as ComboBox).SelectedItem.ToString();
 
       devices[last_event_args.ColumnIndex, last_event_args.RowIndex] = tb;
+      RemoveShiftedCell(last_event_args.ColumnIndex, last_event_args.RowIndex);
+      // Mono moves the current cell to the grid's new row once an edit of the new row ends; this
+      // keeps it on the edited row, whose panel RefreshParamControls then shows.
+      devices.CurrentCell = tb;
       // Lets the grid finish replacing the cell before connecting, which may block.
       Application.DoEvents();
       // Reconnects only when the chosen port differs from the current one, so reselecting the same
@@ -220,6 +237,9 @@ namespace bluemidi
     /// </summary>
     private void Form1_Load(object sender, EventArgs e)
     {
+      // Mono rebinds the grid when a binding context is first asked for, which a combo cell's
+      // first edit does, ending that edit; the grid gets its own here instead.
+      devices.BindingContext = new BindingContext();
       TeslaController status = new TeslaController();
       status.StatusEvent += st_StatusEvent;
       st.Add(status);

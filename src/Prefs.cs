@@ -11,6 +11,7 @@ namespace bluemidi
 
     /// <summary>
     /// Gives each preference a load and save hook; every implementation below leaves them empty.
+    /// Each value starts at the default its constructor is given.
     /// </summary>
     private interface IPreference
     {
@@ -106,9 +107,6 @@ namespace bluemidi
 
     public class IntPreference : IPreference
     {
-      /// <summary>
-      /// value is never set from mDefaultValue here, so it starts at 0 whatever the default is.
-      /// </summary>
       public int value;
       private String mKey;
       private int mDefaultValue;
@@ -127,6 +125,7 @@ namespace bluemidi
       {
         mKey = key;
         mDefaultValue = defaultValue;
+        value = defaultValue;
       }
 
       public void load()
@@ -158,6 +157,7 @@ namespace bluemidi
       {
         mKey = key;
         mDefaultValue = defaultValue;
+        value = defaultValue;
       }
 
       public void load()
@@ -185,6 +185,7 @@ namespace bluemidi
       {
         mKey = key;
         mDefaultValue = defaultValue;
+        value = defaultValue;
       }
 
       public void load()
@@ -199,10 +200,6 @@ namespace bluemidi
 
     public class StringPreference : IPreference
     {
-      /// <summary>
-      /// value starts as null, not the default passed in. Form1 calls Equals on coilType.value, so
-      /// it must be assigned before a connected row is refreshed.
-      /// </summary>
       public string value;
       private string mKey;
       private string mDefaultValue;
@@ -216,6 +213,7 @@ namespace bluemidi
       {
         mKey = key;
         mDefaultValue = defaultValue;
+        value = defaultValue;
       }
 
       public void load()
