@@ -234,7 +234,8 @@ namespace bluemidi
 
             _qcwMidi = qcw;
 
-            // keep alive timer
+            // keep alive timer, subscribed once however often MIDI is restarted
+            _timer.Elapsed -= midi_KeepAlive;
             _timer.Elapsed += midi_KeepAlive;
             _timer.Enabled = true;
 

@@ -4,7 +4,7 @@ using Xunit;
 
 public class ConnectTests
 {
-  static List<string> Connect(TeslaController coil, string port)
+  internal static List<string> Connect(TeslaController coil, string port)
   {
     List<string> statuses = new List<string>();
     coil.StatusEvent += (sender, status) => { lock (statuses) statuses.Add(status); };

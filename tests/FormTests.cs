@@ -1,0 +1,59 @@
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using bluemidi;
+using Xunit;
+
+/// <summary>The jobs that Form1 joins, run through the window's own handlers.</summary>
+public class FormTests
+{
+  static T Field<T>(object o, string name)
+  {
+    return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+  }
+
+  static object Call(object o, string name, params object[] args)
+  {
+    return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
+  }
+
+  static Form1 Show()
+  {
+    File.Delete(Path.Combine(Application.StartupPath, "Devices.xml"));
+    Form1 form = new Form1();
+    form.Show();
+    Application.DoEvents();
+    return form;
+  }
+
+  /// <summary>Picks a port in a row as the dropdown does, and waits for the connect to end.</summary>
+  static void Pick(Form1 form, int row, int column, string port)
+  {
+    DataGridView devices = Field<DataGridView>(form, "devices");
+    Call(form, "devices_CellClick", devices, new DataGridViewCellEventArgs(column, row));
+    ComboBox combo = (ComboBox)devices.EditingControl;
+    combo.SelectedItem = port;
+    combo.DroppedDown = false;
+    if (column == 0)
+      Coil.WaitFor(() => devices.Enabled && devices[2, row].Value.ToString() != "Connecting...");
+  }
+
+  [Fact]
+  public void DrsstcPanelSendsVolumeAndTestBang()
+  {
+    using (Coil stand_in = new Coil("/dev/ttyUSB90", "--name Panel --type 0"))
+    {
+      Form1 form = Show();
+      Pick(form, 0, 0, stand_in.Port);
+      Assert.True(Field<GroupBox>(form, "drsstcControl").Visible);
+
+      Field<TrackBar>(form, "midiVolume").Value = 90;
+      Call(form, "midiVolume_Scroll", null, null);
+      Field<Button>(form, "bangButton").PerformClick();
+      Coil.WaitFor(() => MidiTests.Frames(stand_in).Length == 2);
+
+      Assert.Equal(new[] { "control change: controller 12 value 90", "simple pulse: width 50" }, MidiTests.Frames(stand_in));
+      form.Close();
+    }
+  }
+}
