@@ -258,10 +258,12 @@ namespace bluemidi
 
     private void devices_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
     {
-      if (st[e.RowIndex].Connected)
-        st[e.RowIndex].Disconnect();
-
+      // Taken out of st first: the row is already gone from the grid, so the "Disconnected." status
+      // must not find the index, which now belongs to the next row.
+      TeslaController removed = st[e.RowIndex];
       st.RemoveAt(e.RowIndex);
+      if (removed.Connected)
+        removed.Disconnect();
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using bluemidi;
@@ -26,16 +27,21 @@ public class FormTests
     return form;
   }
 
-  /// <summary>Picks a port in a row as the dropdown does, and waits for the connect to end.</summary>
-  static void Pick(Form1 form, int row, int column, string port)
+  /// <summary>
+  /// Picks a port in a row as the dropdown does and waits for a connect to end; returns what the
+  /// dropdown offered.
+  /// </summary>
+  static string[] Pick(Form1 form, int row, int column, string port)
   {
     DataGridView devices = Field<DataGridView>(form, "devices");
     Call(form, "devices_CellClick", devices, new DataGridViewCellEventArgs(column, row));
     ComboBox combo = (ComboBox)devices.EditingControl;
+    string[] offered = combo.Items.Cast<string>().ToArray();
     combo.SelectedItem = port;
     combo.DroppedDown = false;
     if (column == 0)
       Coil.WaitFor(() => devices.Enabled && devices[2, row].Value.ToString() != "Connecting...");
+    return offered;
   }
 
   [Fact]
@@ -53,6 +59,34 @@ public class FormTests
       Coil.WaitFor(() => MidiTests.Frames(stand_in).Length == 2);
 
       Assert.Equal(new[] { "control change: controller 12 value 90", "simple pulse: width 50" }, MidiTests.Frames(stand_in));
+      form.Close();
+    }
+  }
+
+  [Fact]
+  public void EachRowDrivesItsOwnCoilAndDeletingARowDisconnectsIt()
+  {
+    using (Coil a = new Coil("/dev/ttyUSB91", "--name A --type 0"))
+    using (Coil b = new Coil("/dev/ttyUSB92", "--name B --type 2"))
+    {
+      Form1 form = Show();
+      DataGridView devices = Field<DataGridView>(form, "devices");
+      Pick(form, 0, 0, a.Port);
+
+      string[] offered = Pick(form, 1, 0, b.Port);
+
+      Assert.Contains("", offered);
+      Assert.Contains(b.Port, offered);
+      Assert.DoesNotContain(a.Port, offered);
+      Assert.Equal("Connected to B (FW v1.0)", devices[2, 1].Value);
+      Assert.True(Field<GroupBox>(form, "qcwControl").Visible);
+
+      devices.Rows.RemoveAt(0);
+      Coil.WaitFor(() => a.Lines.Contains("port closed"));
+      devices.CurrentCell = devices[0, 0];
+
+      Assert.Equal("Connected to B (FW v1.0)", devices[2, 0].Value);
+      Assert.True(Field<GroupBox>(form, "qcwControl").Visible);
       form.Close();
     }
   }
