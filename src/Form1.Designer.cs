@@ -31,6 +31,7 @@ namespace bluemidi
       this.components = new System.ComponentModel.Container();
       System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
       this.bangButton = new System.Windows.Forms.Button();
+      this.settingsButton = new System.Windows.Forms.Button();
       this.serial = new System.IO.Ports.SerialPort(this.components);
       this.midiVolume = new System.Windows.Forms.TrackBar();
       this.label3 = new System.Windows.Forms.Label();
@@ -64,6 +65,17 @@ namespace bluemidi
       this.bangButton.Text = "TestBang (50us)";
       this.bangButton.UseVisualStyleBackColor = true;
       this.bangButton.Click += new System.EventHandler(this.bangButton_Click);
+      // 
+      // settingsButton
+      // 
+      this.settingsButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+      this.settingsButton.Location = new System.Drawing.Point(727, 332);
+      this.settingsButton.Name = "settingsButton";
+      this.settingsButton.Size = new System.Drawing.Size(75, 23);
+      this.settingsButton.TabIndex = 15;
+      this.settingsButton.Text = "Settings";
+      this.settingsButton.UseVisualStyleBackColor = true;
+      this.settingsButton.Click += new System.EventHandler(this.settingsButton_Click);
       // 
       // serial
       // 
@@ -234,6 +246,7 @@ namespace bluemidi
       this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
       this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
       this.ClientSize = new System.Drawing.Size(826, 564);
+      this.Controls.Add(this.settingsButton);
       this.Controls.Add(this.devices);
       this.Controls.Add(this.drsstcControl);
       this.Controls.Add(this.qcwControl);
@@ -259,6 +272,7 @@ namespace bluemidi
     #endregion
 
     private System.Windows.Forms.Button bangButton;
+    private System.Windows.Forms.Button settingsButton;
     private System.IO.Ports.SerialPort serial;
     private System.Windows.Forms.TrackBar midiVolume;
     private System.Windows.Forms.Label label3;

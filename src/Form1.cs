@@ -322,6 +322,20 @@ namespace bluemidi
         _current_st.Bang(50);
     }
 
+    /// <summary>
+    /// Opens the settings of the selected row's coil when it is connected, and writes them back to
+    /// the coil when the form is closed with Save.
+    /// </summary>
+    private void settingsButton_Click(object sender, EventArgs e)
+    {
+      if (_current_st == null || !_current_st.Connected)
+        return;
+
+      SettingsForm settings = new SettingsForm(_current_st.prefs);
+      if (settings.ShowDialog(this) == DialogResult.OK)
+        _current_st.WriteSettings(settings._prefs);
+    }
+
     private void midiVolume_Scroll(object sender, EventArgs e)
     {
       if (_current_st != null && _current_st.Connected)

@@ -21,7 +21,8 @@ namespace bluemidi
 
     private void buttonSave_Click(object sender, EventArgs e)
     {
-      // Only closes the form; nothing is written out here.
+      // Closes the form as confirmed; Form1 then writes the settings to the coil.
+      DialogResult = DialogResult.OK;
       Close();
     }
   }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -87,6 +88,49 @@ public class FormTests
 
       Assert.Equal("Connected to B (FW v1.0)", devices[2, 0].Value);
       Assert.True(Field<GroupBox>(form, "qcwControl").Visible);
+      form.Close();
+    }
+  }
+
+  /// <summary>Clicks the Settings button; the dialog it opens is handed to answer.</summary>
+  static void Settings(Form1 form, Action<SettingsForm> answer)
+  {
+    Timer timer = new Timer { Interval = 100 };
+    timer.Tick += (s, e) =>
+    {
+      SettingsForm dialog = Application.OpenForms.OfType<SettingsForm>().FirstOrDefault();
+      if (dialog == null)
+        return;
+      timer.Stop();
+      answer(dialog);
+    };
+    timer.Start();
+    Field<Button>(form, "settingsButton").PerformClick();
+    timer.Dispose();
+  }
+
+  [Fact]
+  public void SettingsSavedInTheDialogAreWrittenToTheSelectedCoil()
+  {
+    using (Coil stand_in = new Coil("/dev/ttyUSB93", "--name W --type 0"))
+    {
+      Form1 form = Show();
+      bool opened = false;
+      Settings(form, dialog => { opened = true; dialog.Close(); });
+      Assert.False(opened);
+      Pick(form, 0, 0, stand_in.Port);
+      string title = null;
+
+      Settings(form, dialog => dialog.Close());
+      Settings(form, dialog => { title = dialog.Text; Field<Button>(dialog, "buttonSave").PerformClick(); });
+      Coil.WaitFor(() => MidiTests.Frames(stand_in).Length > 0);
+
+      Assert.Equal("150", title);
+      Assert.Equal(new[] { "write settings: maxPw=150 maxFreq=800 midiCutoffFreq=300 midiPwAtCutoffFreq=20 " +
+        "useNoteVolume=True ocdR=3300 ocdK=1089 ocdCurrent=400 interrupterSource=1 deviceName='W' devicePin='1234' " +
+        "utcUseTestFeedback=False utcForcedStartPeriods=3 testGeneratorDivider=79 utcFeedbackFilter=2 " +
+        "utcOutputPhase=False utcOcdFilterTime=5 utcLead=12 utcUvloVoltage=20 coilType=0 maxQcwPw=40 " +
+        "maxQcwFreqTenths=125 menuPassword='' midiRestart=True" }, MidiTests.Frames(stand_in));
       form.Close();
     }
   }
