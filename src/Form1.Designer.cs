@@ -256,6 +256,7 @@ namespace bluemidi
       this.Name = "Form1";
       this.Text = "QuasaNor controller";
       this.Load += new System.EventHandler(this.Form1_Load);
+      this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
       ((System.ComponentModel.ISupportInitialize)(this.midiVolume)).EndInit();
       this.drsstcControl.ResumeLayout(false);
       this.drsstcControl.PerformLayout();

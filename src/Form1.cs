@@ -21,6 +21,11 @@ namespace bluemidi
     List<TeslaController> st = new List<TeslaController>();
     bool table_editable = true;
     TeslaController _current_st = null;
+    /// <summary>
+    /// MIDI volumes of the rows restored from Devices.xml, given back to each coil once its MIDI
+    /// has started (which sets 127).
+    /// </summary>
+    Dictionary<TeslaController, byte> saved_volumes = new Dictionary<TeslaController, byte>();
 
     public Form1()
     {
@@ -73,6 +78,9 @@ namespace bluemidi
             {
               st[row].StartMidi(device, false);
               st[row].SetMidiVolume(127);
+              byte saved;
+              if (saved_volumes.TryGetValue(st[row], out saved) && saved_volumes.Remove(st[row]))
+                st[row].SetMidiVolume(saved);
             }
             RefreshParamControls();
           }
@@ -243,6 +251,35 @@ namespace bluemidi
       TeslaController status = new TeslaController();
       status.StatusEvent += st_StatusEvent;
       st.Add(status);
+
+      // Restores the saved rows and connects each as if its COM port had been picked; its MIDI
+      // input starts once connected (st_StatusEvent).
+      foreach (LocalSettings.DeviceRow saved in LocalSettings.Load().rows)
+      {
+        int row = devices.Rows.Add(saved.comPort, saved.midiPort);
+        saved_volumes[st[row]] = (byte)saved.midiVolume;
+        StModify(row, 0, saved.comPort);
+      }
+    }
+
+    /// <summary>
+    /// Saves one row per grid row that has a COM port: the port, the MIDI port and the coil's MIDI
+    /// volume.
+    /// </summary>
+    private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+    {
+      LocalSettings settings = new LocalSettings();
+      foreach (DataGridViewRow row in devices.Rows)
+      {
+        if (row.Cells[0].Value == null || row.Cells[0].Value.ToString() == "")
+          continue;
+        LocalSettings.DeviceRow saved = new LocalSettings.DeviceRow();
+        saved.comPort = row.Cells[0].Value.ToString();
+        saved.midiPort = row.Cells[1].Value == null ? "" : row.Cells[1].Value.ToString();
+        saved.midiVolume = st[row.Index].GetMidiVolume();
+        settings.rows.Add(saved);
+      }
+      settings.Save();
     }
 
     private void connectButton_Click(object sender, EventArgs e)

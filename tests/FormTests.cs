@@ -7,8 +7,14 @@ using bluemidi;
 using Xunit;
 
 /// <summary>The jobs that Form1 joins, run through the window's own handlers.</summary>
-public class FormTests
+public class FormTests : IDisposable
 {
+  /// <summary>Closing a form saves Devices.xml beside the test host; each test removes it.</summary>
+  public void Dispose()
+  {
+    File.Delete(Saved);
+  }
+
   static T Field<T>(object o, string name)
   {
     return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
@@ -19,9 +25,12 @@ public class FormTests
     return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
   }
 
-  static Form1 Show()
+  static readonly string Saved = Path.Combine(Application.StartupPath, "Devices.xml");
+
+  static Form1 Show(bool keep_saved_rows = false)
   {
-    File.Delete(Path.Combine(Application.StartupPath, "Devices.xml"));
+    if (!keep_saved_rows)
+      File.Delete(Saved);
     Form1 form = new Form1();
     form.Show();
     Application.DoEvents();
@@ -131,6 +140,44 @@ public class FormTests
         "utcUseTestFeedback=False utcForcedStartPeriods=3 testGeneratorDivider=79 utcFeedbackFilter=2 " +
         "utcOutputPhase=False utcOcdFilterTime=5 utcLead=12 utcUvloVoltage=20 coilType=0 maxQcwPw=40 " +
         "maxQcwFreqTenths=125 menuPassword='' midiRestart=True" }, MidiTests.Frames(stand_in));
+      form.Close();
+    }
+  }
+
+  [Fact]
+  public void RowsAreSavedOnCloseThenRestoredAndConnectedOnStart()
+  {
+    using (Coil a = new Coil("/dev/ttyUSB94", "--name A --type 0"))
+    using (Coil b = new Coil("/dev/ttyUSB95", "--name B --type 2"))
+    {
+      string input = MidiTests.Pipe("midiC7D0");
+      Form1 form = Show();
+      DataGridView devices = Field<DataGridView>(form, "devices");
+      Pick(form, 0, 0, a.Port);
+      Pick(form, 0, 1, input);
+      Pick(form, 1, 0, b.Port);
+      devices.CurrentCell = devices[0, 0];
+      Field<TrackBar>(form, "midiVolume").Value = 90;
+      Call(form, "midiVolume_Scroll", null, null);
+      form.Close();
+      int lines = a.Lines.Length;
+
+      form = Show(true);
+      devices = Field<DataGridView>(form, "devices");
+      Coil.WaitFor(() => a.After(lines).Contains("control change: controller 12 value 90"));
+      Coil.WaitFor(() => (devices[2, 1].Value ?? "").ToString().StartsWith("Connected"));
+      MidiTests.Send(input, 0x90, 60, 100);
+      Coil.WaitFor(() => a.After(lines).Contains("note on: pitch 60 velocity 100"));
+
+      Assert.Equal(new object[] { a.Port, input, "Connected to A (FW v1.0)" }, new[] { devices[0, 0].Value, devices[1, 0].Value, devices[2, 0].Value });
+      Assert.Equal(new object[] { b.Port, "", "Connected to B (FW v1.0)" }, new[] { devices[0, 1].Value, devices[1, 1].Value, devices[2, 1].Value });
+      Assert.Equal(new[] { "identify", "read settings", "control change: controller 12 value 127", "control change: controller 12 value 90" },
+        a.After(lines).Where(l => !l.StartsWith("keep-alive") && !l.StartsWith("port ")).Take(4));
+      form.Close();
+
+      File.WriteAllText(Saved, "<DeviceSettings><rows>");
+      form = Show(true);
+      Assert.Equal(1, Field<DataGridView>(form, "devices").Rows.Count);
       form.Close();
     }
   }
