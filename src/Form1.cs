@@ -271,13 +271,12 @@ namespace bluemidi
       LocalSettings settings = new LocalSettings();
       foreach (DataGridViewRow row in devices.Rows)
       {
-        if (row.Cells[0].Value == null || row.Cells[0].Value.ToString() == "")
-          continue;
         LocalSettings.DeviceRow saved = new LocalSettings.DeviceRow();
-        saved.comPort = row.Cells[0].Value.ToString();
-        saved.midiPort = row.Cells[1].Value == null ? "" : row.Cells[1].Value.ToString();
+        saved.comPort = Convert.ToString(row.Cells[0].Value);
+        saved.midiPort = Convert.ToString(row.Cells[1].Value);
         saved.midiVolume = st[row.Index].GetMidiVolume();
-        settings.rows.Add(saved);
+        if (saved.comPort != "")
+          settings.rows.Add(saved);
       }
       settings.Save();
     }
