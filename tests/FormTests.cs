@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,9 +10,14 @@ using Xunit;
 /// <summary>The jobs that Form1 joins, run through the window's own handlers.</summary>
 public class FormTests : IDisposable
 {
-  /// <summary>Closing a form saves Devices.xml beside the test host; each test removes it.</summary>
+  /// <summary>
+  /// Closes what a test left open; closing a form saves Devices.xml beside the test host, which
+  /// each test removes.
+  /// </summary>
   public void Dispose()
   {
+    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+      form.Close();
     File.Delete(Saved);
   }
 
@@ -159,7 +165,11 @@ public class FormTests : IDisposable
       devices.CurrentCell = devices[0, 0];
       Field<TrackBar>(form, "midiVolume").Value = 90;
       Call(form, "midiVolume_Scroll", null, null);
+      // The program's process ends with its window; here the first window's MIDI inputs are
+      // stopped so that they do not read the pipe that the restored row reads.
+      List<TeslaController> first = new List<TeslaController>(Field<List<TeslaController>>(form, "st"));
       form.Close();
+      first.ForEach(coil => coil.StopMidi());
       int lines = a.Lines.Length;
 
       form = Show(true);

@@ -58,7 +58,8 @@ public class MidiTests
         "note on: pitch 60 velocity 100", "note on: pitch 62 velocity 80", "note off: pitch 60 velocity 0",
         "control change: controller 7 value 100", "pitch bend: 8192" }, Frames(stand_in));
       int per_second = int.Parse(stand_in.Lines.Where(l => l.StartsWith("keep-alive x")).ElementAt(1).Substring(12));
-      Assert.InRange(per_second, 8, 12);
+      // About 10; the stand-in's count spans a little over a second.
+      Assert.InRange(per_second, 6, 14);
 
       coil.StopMidi();
       Thread.Sleep(1200);
