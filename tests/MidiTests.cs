@@ -48,6 +48,7 @@ public class MidiTests
       ConnectTests.Connect(coil, stand_in.Port);
       string input = Pipe("midiC5D0");
 
+      Stopwatch started = Stopwatch.StartNew();
       coil.StartMidi(Input(input), false);
       coil.StartMidi(Input(input), false);
       Send(input, 0x90, 60, 100, 62, 80, 0x80, 60, 0, 0xb0, 7, 100, 0xe0, 0, 64);
@@ -57,13 +58,15 @@ public class MidiTests
       Assert.Equal(new[] {
         "note on: pitch 60 velocity 100", "note on: pitch 62 velocity 80", "note off: pitch 60 velocity 0",
         "control change: controller 7 value 100", "pitch bend: 8192" }, Frames(stand_in));
-      int per_second = int.Parse(stand_in.Lines.Where(l => l.StartsWith("keep-alive x")).ElementAt(1).Substring(12));
-      // About 10; the stand-in's count spans a little over a second.
-      Assert.InRange(per_second, 6, 14);
 
       coil.StopMidi();
+      long elapsed = started.ElapsedMilliseconds;
       Thread.Sleep(1200);
       int lines = stand_in.Lines.Length;
+      // One keep-alive every 100 ms at most, however often MIDI was started; a late timer may
+      // bunch them, so the whole run is counted rather than one second of it.
+      int sent = stand_in.Lines.Where(l => l.StartsWith("keep-alive x")).Sum(l => int.Parse(l.Substring(12)));
+      Assert.InRange(sent, 5, elapsed / 100 + 2);
       Thread.Sleep(1500);
       Assert.DoesNotContain(stand_in.After(lines), l => l.StartsWith("keep-alive"));
     }
