@@ -61,7 +61,7 @@ public class MidiTests
 
       coil.StopMidi();
       long elapsed = started.ElapsedMilliseconds;
-      Thread.Sleep(1200);
+      Thread.Sleep(2000);
       int lines = stand_in.Lines.Length;
       // One keep-alive every 100 ms at most, however often MIDI was started; a late timer may
       // bunch them, so the whole run is counted rather than one second of it.
