@@ -7,9 +7,11 @@ public class ConnectTests
   internal static List<string> Connect(TeslaController coil, string port)
   {
     List<string> statuses = new List<string>();
-    coil.StatusEvent += (sender, status) => { lock (statuses) statuses.Add(status); };
+    bool ended = false;
+    // The result is flagged before its status is raised, so the wait is for that status.
+    coil.StatusEvent += (sender, status) => { lock (statuses) statuses.Add(status); ended = sender.ConnectionResultAvailible; };
     coil.Connect(port);
-    Coil.WaitFor(() => coil.ConnectionResultAvailible);
+    Coil.WaitFor(() => ended);
     return statuses;
   }
 

@@ -165,6 +165,7 @@ public class FormTests : IDisposable
       devices.CurrentCell = devices[0, 0];
       Field<TrackBar>(form, "midiVolume").Value = 90;
       Call(form, "midiVolume_Scroll", null, null);
+      Coil.WaitFor(() => a.Lines.Contains("control change: controller 12 value 90"));
       // The program's process ends with its window; here the first window's MIDI inputs are
       // stopped so that they do not read the pipe that the restored row reads.
       List<TeslaController> first = new List<TeslaController>(Field<List<TeslaController>>(form, "st"));
