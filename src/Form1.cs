@@ -421,9 +421,8 @@ namespace bluemidi
       try
       {
         XmlSerializer s = new XmlSerializer(typeof(LocalSettings));
-        StreamReader fs = new System.IO.StreamReader(Application.StartupPath + "\\Devices.xml");
-        ret = (LocalSettings)s.Deserialize(fs);
-        fs.Close();
+        using (StreamReader fs = new System.IO.StreamReader(Application.StartupPath + "\\Devices.xml"))
+          ret = (LocalSettings)s.Deserialize(fs);
       }
       catch
       {

@@ -162,6 +162,7 @@ namespace bluemidi
             if (w.CancellationPending)
             {
                 _serial.Close();
+                e.Cancel = true;
             }
         }               
 
@@ -469,10 +470,13 @@ namespace bluemidi
                 .putBool(prefs.midiRestart.value)
                 .end();
 
-            try {
-                byte[] data = p.getBytes();
-                PortWrite(data, 0, data.Length);
-            } catch (Exception e){}
+            lock (this)
+            {
+                try {
+                    byte[] data = p.getBytes();
+                    PortWrite(data, 0, data.Length);
+                } catch (Exception e){}
+            }
         }
         
         // MIDI callbacks

@@ -122,9 +122,10 @@ namespace bluemidi
         }
 
         // this zero-ended string is stored
-        // in fixed-size byte buffer
+        // in fixed-size byte buffer; a longer one is cut to the buffer's size
         public TeslaSysexPacket putString(string data, int len)
         {
+            if (data.Length > len) data = data.Substring(0, len);
             while (data.Length < len) data += (char)0;
             byte[] strs = System.Text.Encoding.ASCII.GetBytes(data);
             for (int i = 0; i < strs.Length; i++)

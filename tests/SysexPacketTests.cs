@@ -4,17 +4,18 @@ using Xunit;
 public class SysexPacketTests
 {
   [Fact]
-  public void WritesSevenBitGroupsHighFirstInsideTheFrame()
+  public void WritesSevenBitGroupsHighFirstAndFixedWidthStringsInsideTheFrame()
   {
     byte[] bytes = TeslaSysexPacket.start(6)
       .putUint14(300)
       .putUint21(300 + (5 << 14))
       .putString("ab", 4)
+      .putString("abcdef", 4)
       .putBool(true)
       .end()
       .getBytes();
 
-    Assert.Equal(new byte[] { 0xf0, 6, 2, 44, 5, 2, 44, (byte)'a', (byte)'b', 0, 0, 1, 0xf7 }, bytes);
+    Assert.Equal(new byte[] { 0xf0, 6, 2, 44, 5, 2, 44, (byte)'a', (byte)'b', 0, 0, (byte)'a', (byte)'b', (byte)'c', (byte)'d', 1, 0xf7 }, bytes);
   }
 
   [Fact]
