@@ -161,8 +161,8 @@ namespace bluemidi
       DataGridView dgv = (sender as DataGridView);
 
       DataGridViewComboBoxCell comb = new DataGridViewComboBoxCell();
-      DataGridViewTextBoxCell cil = dgv[e.ColumnIndex, e.RowIndex] as DataGridViewTextBoxCell;
-      bool isCurrentIemNull = false;
+      DataGridViewTextBoxCell cell = dgv[e.ColumnIndex, e.RowIndex] as DataGridViewTextBoxCell;
+      bool hasCurrentItem = false;
 
       // Offers only ports that no row uses, the current row included; the current row's own value
       // is added back below.
@@ -173,10 +173,10 @@ namespace bluemidi
       comb.Items.Add("");
 
       //すでに設定されているポートがあった場合はすでに設定されているポートを切断して再選択できるようにする
-      if (cil.Value != null && GetPorts(e.ColumnIndex).Contains(cil.Value.ToString()))
+      if (cell.Value != null && GetPorts(e.ColumnIndex).Contains(cell.Value.ToString()))
       {
-        isCurrentIemNull = true;
-        comb.Items.Add(cil.Value.ToString());
+        hasCurrentItem = true;
+        comb.Items.Add(cell.Value.ToString());
       }
 
       comb.Items.AddRange(avaliable_elems);
@@ -194,7 +194,7 @@ namespace bluemidi
 
       combo.SelectedIndex = combo.SelectedIndex == -1 ? 0 : combo.SelectedIndex;
       //すでに設定されているポートがあった場合はすでに設定されているポートを切断して再選択できるようにする
-      if (isCurrentIemNull)
+      if (hasCurrentItem)
         combo.SelectedIndex = 1;
 
       combo.DroppedDown = true;
@@ -248,9 +248,9 @@ namespace bluemidi
       // Mono rebinds the grid when a binding context is first asked for, which a combo cell's
       // first edit does, ending that edit; the grid gets its own here instead.
       devices.BindingContext = new BindingContext();
-      TeslaController status = new TeslaController();
-      status.StatusEvent += st_StatusEvent;
-      st.Add(status);
+      TeslaController controller = new TeslaController();
+      controller.StatusEvent += st_StatusEvent;
+      st.Add(controller);
 
       // Restores the saved rows and connects each as if its COM port had been picked; its MIDI
       // input starts once connected (st_StatusEvent).
@@ -287,9 +287,9 @@ namespace bluemidi
 
     private void devices_RowsAdded(object sender, DataGridViewRowsAddedEventArgs e)
     {
-      TeslaController status = new TeslaController();
-      status.StatusEvent += st_StatusEvent;
-      st.Add(status);
+      TeslaController controller = new TeslaController();
+      controller.StatusEvent += st_StatusEvent;
+      st.Add(controller);
     }
 
     private void devices_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)

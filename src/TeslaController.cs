@@ -134,13 +134,13 @@ namespace bluemidi
             BackgroundWorker w = sender as BackgroundWorker;
 
             // connection thread
-            Thread svc = new Thread(() => { try { StatusEvent?.Invoke(this, "Connecting..."); _serial.Open(); }catch(Exception ex){try{_serial.Close();}catch(Exception exx){} } } );
-            svc.Start();
+            Thread connectThread = new Thread(() => { try { StatusEvent?.Invoke(this, "Connecting..."); _serial.Open(); }catch(Exception ex){try{_serial.Close();}catch(Exception exx){} } } );
+            connectThread.Start();
             // joining with connection thread,
-            if (!svc.Join(kConnectionTimeout))
+            if (!connectThread.Join(kConnectionTimeout))
             {
                 // no answer from connection thread, interrupting it
-                svc.Interrupt();
+                connectThread.Interrupt();
             } else
             {
                 StatusEvent?.Invoke(this, "Identifying...");
