@@ -144,9 +144,9 @@ namespace bluemidi
       // Port names are trimmed of trailing NUL characters so they compare equal to the names
       // stored in the grid.
       if (column == 0)
-        return SerialPort.GetPortNames().Select(port => port.TrimEnd('\0')).ToArray<string>();
+        return SerialPort.GetPortNames().Select(port => port.TrimEnd('\0')).ToArray();
       else
-        return InputDevice.InstalledDevices.Select(device => device.Name).ToArray<string>();
+        return InputDevice.InstalledDevices.Select(device => device.Name).ToArray();
     }
 
     protected DataGridViewCellEventArgs last_event_args = null;
@@ -166,7 +166,7 @@ namespace bluemidi
 
       // Offers only ports that no row uses, the current row included; the current row's own value
       // is added back below.
-      string[] avaliable_elems = GetPorts(e.ColumnIndex).Except(GetUsedElements(e.ColumnIndex)).ToArray<string>();
+      string[] avaliable_elems = GetPorts(e.ColumnIndex).Except(GetUsedElements(e.ColumnIndex)).ToArray();
 
       // The blank first item lets the user clear the cell, which StModify treats as disconnect or
       // stop.
@@ -330,7 +330,7 @@ namespace bluemidi
         {
           drsstcControl.Visible = true;
           qcwControl.Visible = false;
-          midiVolume.Value = (int)_current_st.GetMidiVolume();
+          midiVolume.Value = _current_st.GetMidiVolume();
         }
       }
       else

@@ -183,10 +183,10 @@ namespace bluemidi
                 byte[] answer = GetAnswer();
 
                 // type
-                type = (Type)(answer[1]);
-                version_major = (answer[2]);
-                version_minor = (answer[3]);
-                capabilities = (answer[4]);
+                type = (Type)answer[1];
+                version_major = answer[2];
+                version_minor = answer[3];
+                capabilities = answer[4];
             }
 
             // settings also might be stored in other menus, so reopen it
@@ -358,7 +358,7 @@ namespace bluemidi
 
                 // some interrupters simply don't respect 0x7f
                 volume = (byte)(volume & 127);
-                data = new byte[] { 0xb0, (byte)12, volume };
+                data = new byte[] { 0xb0, 12, volume };
                 PortWrite(data, 0, data.Length);
             }
         }
@@ -377,8 +377,7 @@ namespace bluemidi
                 // Supported commands
 
                 TeslaSysexPacket p = TeslaSysexPacket.start(CMD_READ_SETTINGS).end();
-                byte[] data;
-                data = p.getBytes();
+                byte[] data = p.getBytes();
                 PortWrite(data, 0, data.Length);
 
                 // receiving answer
@@ -407,7 +406,7 @@ namespace bluemidi
                     prefs.utcForcedStartPeriods.value = ans.getUint7();
                     // The device sends a divider k. The frequency is 160 000 000 / (2 * (k + 1)),
                     // so k = 79 gives 1 000 000 Hz.
-                    int frequency = (int)((double)kUtcFpgaFrequency / (2.0 * (ans.getUint14() + 1)));
+                    int frequency = (int)(kUtcFpgaFrequency / (2.0 * (ans.getUint14() + 1)));
                     prefs.utcTestGeneratorFrequency.value = frequency;
                     prefs.utcFeedbackFilter.value = ans.getUint7();
                     prefs.utcOutputPhase.value = ans.getBool();
@@ -420,7 +419,7 @@ namespace bluemidi
                 {
                     prefs.maxQcwPw.value = ans.getUint14();
                     // Stored in tenths, so 125 becomes 12.5.
-                    prefs.maxQcwFreq.value = ((float)ans.getUint14()) / 10.0f;
+                    prefs.maxQcwFreq.value = ans.getUint14() / 10.0f;
                 }
 
                 if (ans.remaining() > 0)
@@ -437,7 +436,7 @@ namespace bluemidi
         {
             // converting frequency for UTC
             // test generator sub-frequency
-            int downk = (int)(((double)kUtcFpgaFrequency / (2.0 * prefs.utcTestGeneratorFrequency.value)) - 1.0);
+            int downk = (int)(kUtcFpgaFrequency / (2.0 * prefs.utcTestGeneratorFrequency.value) - 1.0);
 
             // Field order must match what the device expects for the write-settings command.
             // byte.Parse throws on a non-numeric source or coil type before anything is sent.
@@ -451,7 +450,7 @@ namespace bluemidi
                 .putUint14(prefs.ocdR.value)
                 .putUint14(prefs.ocdK.value)
                 .putUint14(prefs.ocdCurrent.value)
-                .putUint7((byte.Parse(prefs.interrupterSource.value)))
+                .putUint7(byte.Parse(prefs.interrupterSource.value))
                 .putString(prefs.deviceName.value, 21)
                 .putString(prefs.devicePin.value, 5)
                 .putBool(prefs.utcUseTestFeedback.value)
@@ -488,7 +487,7 @@ namespace bluemidi
 
                 // Raw note-off on channel 1. The pitch and velocity values from the library are
                 // passed through unchanged.
-                data = new byte[] { 0x80, (byte)(int)msg.Pitch, (byte)msg.Velocity };
+                data = new byte[] { 0x80, (byte)msg.Pitch, (byte)msg.Velocity };
                 PortWrite(data, 0, data.Length);
             }
         }
@@ -510,7 +509,7 @@ namespace bluemidi
                 byte[] data;
                 if (!_qcwMidi) {
                         // Non-QCW mode: raw note-on on channel 1.
-                        data = new byte[] { 0x90, (byte)(int)msg.Pitch, (byte)msg.Velocity };
+                        data = new byte[] { 0x90, (byte)msg.Pitch, (byte)msg.Velocity };
                         PortWrite(data, 0, data.Length);
                 }
                 else
@@ -530,8 +529,7 @@ namespace bluemidi
                          .putUint14(0)
                          .end();
 
-                        byte[] sd;
-                        sd = s.getBytes();
+                        byte[] sd = s.getBytes();
                         PortWrite(sd, 0, sd.Length);                        
                     }
                 }
@@ -545,7 +543,7 @@ namespace bluemidi
             {
                 byte[] data;
                  
-                data = new byte[] { 0xb0, (byte)(int)msg.Control, (byte)msg.Value };
+                data = new byte[] { 0xb0, (byte)msg.Control, (byte)msg.Value };
                 
                 PortWrite(data, 0, data.Length);
             }

@@ -100,13 +100,12 @@ namespace bluemidi
         {
             // Splits a value into four 7-bit groups, least significant first: 300 gives {44, 2, 0,
             // 0}.
-            byte [] b = { (byte)(val & 127), (byte)((val >> 7) & 127), (byte)((val >> 14) & 127), (byte)((val >> 21) & 127)};
-            return b;
+            return new byte[] { (byte)(val & 127), (byte)((val >> 7) & 127), (byte)((val >> 14) & 127), (byte)((val >> 21) & 127)};
         }
 
         public TeslaSysexPacket putBool (bool data)
         {
-            putUint7((byte)((data) ? (byte)1 : (byte)0)); 
+            putUint7((byte)(data ? 1 : 0));
             return this;
         }
 
