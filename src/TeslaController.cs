@@ -176,8 +176,8 @@ namespace bluemidi
             lock (this)
             {
 
-                // Raw sysex frame: 0xf0, the identify command (1), then 0xf7.
-                byte[] data = { 0xf0, 0x01, 0xf7 };
+                // Raw sysex frame: 0xf0, the identify command, then 0xf7.
+                byte[] data = { 0xf0, CMD_IDENTIFY, 0xf7 };
                 _serial.Write(data, 0, data.Length);
 
                 byte[] answer = GetAnswer();
