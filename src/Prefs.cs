@@ -45,9 +45,6 @@ namespace bluemidi
 
     // OCD
     public IntPreference ocdR = new IntPreference("ocd_r_mohms", 3300);
-    /// <summary>
-    /// Product of two 33s, 33 * 33 = 1089.
-    /// </summary>
     public IntPreference ocdK = new IntPreference("ocd_k", 1089); // 33 * 33
     public IntPreference ocdCurrent = new IntPreference("ocd_current", 200); // 200A
 

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using bluemidi;
 using Xunit;
 
-/// <summary>The jobs that Form1 joins, run through the window's own handlers.</summary>
+/// <summary>What the window does, run through its own handlers.</summary>
 public class FormTests : IDisposable
 {
   /// <summary>
